@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Forms;
 
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
@@ -12,7 +11,6 @@ using Autodesk.AutoCAD.Geometry;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using static System.Net.Mime.MediaTypeNames;
 using Autodesk.AutoCAD.Runtime;
-using static DorleRa.ShopDrawings.ShopDwgUtility;
 
 namespace DorleRa.Elec.Lighting
 {
