@@ -104,7 +104,7 @@ namespace DorleRa.AI
                     User = AIReviewClient.GetUserDescriptor()
                 };
 
-                var client = new AISseClient("https://review.example/review", null);
+                var client = new AISseClient(DMUtil.RegGet("AIReviewUrl") as string ?? "https://review.example/review", null);
                 // ConfigureAwait(false) means the loop body and the save may run off the UI
                 // thread.
                 await foreach (AIReviewEvent evt in client.StreamAsync(request, cancellationToken).ConfigureAwait(false))
