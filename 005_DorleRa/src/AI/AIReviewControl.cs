@@ -74,6 +74,8 @@ namespace DorleRa.AI
         public async Task InitializeAsync(string projectName, string initialMarkdown)
         {
             WebView2Bootstrap.EnsureLoaderPath();
+            // A retry after a failed start takes the error's place again.
+            Content = _webView;
             // The host program's folder is usually not writable, so the browser data lives in the
             // user's profile.
             string userDataFolder = Path.Combine(
@@ -129,6 +131,12 @@ namespace DorleRa.AI
         {
             Post(() =>
             {
+                // Before the page is up (no WebView2 runtime, for one) the error is shown in its place.
+                if (_webView.CoreWebView2 == null)
+                {
+                    Content = new TextBlock { Text = message ?? "", TextWrapping = System.Windows.TextWrapping.Wrap, Margin = new System.Windows.Thickness(12) };
+                    return;
+                }
                 Run("setStatus", "");
                 Run("showError", message ?? "");
             });
