@@ -59,7 +59,7 @@ namespace DorleRa.Elec.Lighting
             _errorMessage = string.Empty;
             try
             {
-                StepDescription = "loading file '" + XmlFilePath + "'";
+                StepDescription = "loading file '" + xmlFilePath + "'";
                 if (!System.IO.File.Exists(dbFilePath))
                 {
                     SetError(string.Format("Database file not found '{0}'", dbFilePath));
@@ -205,8 +205,7 @@ namespace DorleRa.Elec.Lighting
             // The connection object is created once and kept for the life of this instance.
             if (DbElec == null)
             {
-                DbElec = (DBConnection)Activator.CreateInstance(
-                    Marshal.GetTypeFromCLSID(new Guid("4D6FDF05-A48B-43B0-B640-64B299548BC4")));
+                DbElec = new DBConnection();
             }
             // An open connection with an OK status is reused, so calling this again does not
             // reopen the file.
