@@ -912,13 +912,14 @@ namespace DorleRa.Elec.Lighting
                                 var newFixtureElement = CreateFixtureElement(false, fixture, 0);
                                 if (newFixtureElement != null)
                                 {
-                                    // An existing fixture matches when its fixtureType equals
-                                    // TypeOfFixture, ignoring case. Unmatched fixtures are
+                                    // An existing fixture matches when the element holding
+                                    // TypeOfFixture (typeOfFixture in CXL, fixtureType in XML)
+                                    // equals it, ignoring case. Unmatched fixtures are
                                     // appended, and fixtures in the file with no counterpart are
                                     // kept.
                                     var existingFixtureElement = fixturesElement.Elements()
                                         .FirstOrDefault(e => {
-                                            var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, "fixtureType");
+                                            var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, IsCxlFile ? "typeOfFixture" : "fixtureType");
                                             return fixtureTypeElement != null && fixtureTypeElement.Value.Equals(fixture.TypeOfFixture,
                                                 StringComparison.OrdinalIgnoreCase);
                                         }); // replaces existing fixture with same name
@@ -1379,7 +1380,7 @@ namespace DorleRa.Elec.Lighting
                                 {
                                     var existingFixtureElement = newFixturesElement.Elements()
                                         .FirstOrDefault(e => {
-                                            var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, "fixtureType");
+                                            var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, IsCxlFile ? "typeOfFixture" : "fixtureType");
                                             return fixtureTypeElement != null && fixtureTypeElement.Value.Equals(fixture.TypeOfFixture,
                                                 StringComparison.OrdinalIgnoreCase);
                                         }); // replaces existing fixture with same name
