@@ -112,6 +112,9 @@ namespace DorleRa.Tests.COMcheck
         public void ExportToXml_WritesActivityAndExteriorUses()
         {
             string xml = Sample("project.xml");
+            XDocument input = XDocument.Load(xml);
+            All(input, "exteriorLightingZoneType").Single().Remove();
+            input.Save(xml);
             Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, xml));
             Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, xml));
 
@@ -126,7 +129,9 @@ namespace DorleRa.Tests.COMcheck
             Assert.Equal("Canopy", Val(exterior, "areaDescription"));
             Assert.Equal("500", Val(exterior, "useQuantity"));
             Assert.Equal("Ax2@40", Fixtures(exterior));
-            Assert.Equal("EXT_ZONE_OTHER", All(doc, "exteriorLightingZoneType").Single().Value);
+            var zone = All(doc, "exteriorLightingZoneType").Single();
+            Assert.Equal(zone.Parent.Name.Namespace, zone.Name.Namespace);
+            Assert.Equal("EXT_ZONE_OTHER", zone.Value);
         }
 
         [Fact]

@@ -454,7 +454,7 @@ namespace DorleRa.Elec.Lighting
                     }
                     else
                     {
-                        zoneTypeElement = new System.Xml.Linq.XElement("exteriorLightingZoneType",
+                        zoneTypeElement = new System.Xml.Linq.XElement(NsWrapper("exteriorLightingZoneType"),
                                                                  ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
                         lightingElement.Add(zoneTypeElement);
                     }
