@@ -50,8 +50,7 @@ namespace Jet64Lib
         /// </summary>
         public bool Table(string table, string index)
         {
-            m_bOk = m_ds != null && m_ds.Tables.Contains(table) && m_ds.Tables[table].Columns.Contains(index);
-            if (!m_bOk)
+            if (m_ds == null || !m_ds.Tables.Contains(table) || !m_ds.Tables[table].Columns.Contains(index))
             {
                 m_table = null;
                 return false;
