@@ -44,21 +44,22 @@ namespace DorleRa
         }
 
         /// <summary>
-        /// Jaccard similarity of the two texts' sets of whitespace-separated words: shared words
-        /// over all distinct words, from 0 to 1. Words are compared as they are, so callers
-        /// lowercase and strip punctuation first where they want that.
+        /// Jaccard similarity of the two texts' sets of whitespace-separated words, ignoring case:
+        /// shared words over all distinct words, from 0 to 1. Punctuation is part of a word, so
+        /// callers strip it first where they want that.
         /// </summary>
         public static double CalculateTrueJaccardSimilarity(string first, string second)
         {
             char[] separators = { ' ', '\t', '\r', '\n' };
-            var firstWords = new HashSet<string>((first ?? "").Split(separators, StringSplitOptions.RemoveEmptyEntries));
-            var secondWords = new HashSet<string>((second ?? "").Split(separators, StringSplitOptions.RemoveEmptyEntries));
-            int union = firstWords.Union(secondWords).Count();
-            if (union == 0)
+            var firstWords = new HashSet<string>((first ?? "").Split(separators, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
+            var allWords = new HashSet<string>((second ?? "").Split(separators, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
+            int shared = firstWords.Count(allWords.Contains);
+            allWords.UnionWith(firstWords);
+            if (allWords.Count == 0)
             {
                 return 0.0;
             }
-            return (double)firstWords.Intersect(secondWords).Count() / union;
+            return (double)shared / allWords.Count;
         }
 
         /// <summary>

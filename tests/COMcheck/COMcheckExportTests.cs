@@ -121,6 +121,7 @@ namespace DorleRa.Tests.COMcheck
             var doc = XDocument.Load(xml);
             var uses = All(doc, "activityUse").ToList();
             Assert.Equal(new[] { "Open Office 101", "Storage 102" }, uses.Select(u => Val(u, "areaDescription")));
+            Assert.Equal(new[] { "ACTIVITY_COMMON_OFFICE_OPEN", "ACTIVITY_COMMON_STORAGE" }, uses.Select(u => Val(u, "activityType")));
             Assert.Equal("400.50", Val(uses[0], "floorArea"));
             Assert.Equal("1", Val(uses[0], "bldgUseKey"));
             Assert.Equal("Ax2@40;Bx1@62.5", Fixtures(uses[0]));
