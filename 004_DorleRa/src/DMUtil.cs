@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Win32;
 
 namespace DorleRa
@@ -121,6 +123,111 @@ namespace DorleRa
             catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("Unable to open " + sUrl, "DorleRa Electrical");
+            }
+        }
+
+        private const string SupportEmail = "support@vendor.example";
+
+        /// <summary>
+        /// Asks the user to pick one of the buttons and returns its 1-based number. iDefault is the
+        /// button Enter presses; closing the dialog also counts as that choice.
+        /// </summary>
+        public static int DoTaskDialog(string sProgramName, string sTitle, string sText, string sButton1, string sButton2, int iDefault)
+        {
+            return ShowTaskDialog("DorleRa " + sProgramName, sTitle, sText, new[] { sButton1, sButton2 }, iDefault);
+        }
+
+        public static int DoTaskDialog(string sProgramName, string sTitle, string sText, string sButton1, string sButton2, string sButton3, int iDefault)
+        {
+            return ShowTaskDialog("DorleRa " + sProgramName, sTitle, sText, new[] { sButton1, sButton2, sButton3 }, iDefault);
+        }
+
+        public static int DoTaskDialog(string sProgramName, string sTitle, string sText, string sButton1, string sButton2, string sButton3, string sButton4, int iDefault)
+        {
+            return ShowTaskDialog("DorleRa " + sProgramName, sTitle, sText, new[] { sButton1, sButton2, sButton3, sButton4 }, iDefault);
+        }
+
+        /// <summary>
+        /// Shows the problem and offers to write to support: the mail opens with the subject and
+        /// body filled in.
+        /// </summary>
+        public static void EmailTaskDialog(string sTitle, string sText, string sSubject, string sBody)
+        {
+            EmailTaskDialog("Electrical", sTitle, sText, sSubject, sBody, "Close");
+        }
+
+        public static void EmailTaskDialog(string sProgramName, string sTitle, string sText, string sSubject, string sBody)
+        {
+            EmailTaskDialog(sProgramName, sTitle, sText, sSubject, sBody, "Close");
+        }
+
+        /// <summary>
+        /// sCloseButton labels the button that closes the dialog without writing.
+        /// </summary>
+        public static void EmailTaskDialog(string sProgramName, string sTitle, string sText, string sSubject, string sBody, string sCloseButton)
+        {
+            if (ShowTaskDialog("DorleRa " + sProgramName, sTitle, sText, new[] { "Ask for help by email to " + SupportEmail, sCloseButton }, 2) == 1)
+            {
+                Browse("mailto:" + SupportEmail + "?subject=" + Uri.EscapeDataString(sSubject) + "&body=" + Uri.EscapeDataString(sBody));
+            }
+        }
+
+        /// <summary>
+        /// Like EmailTaskDialog; the mail also tells support about this computer.
+        /// </summary>
+        public static void EmailDiagnosticTaskDialog(string sProgramName, string sTitle, string sText, string sSubject, string sBody)
+        {
+            string sDiagnostics = "\n\nDorleRa " + sProgramName + " " + typeof(DMUtil).Assembly.GetName().Version
+                + "\nOS: " + Environment.OSVersion
+                + "\nCLR: " + Environment.Version
+                + "\nUser: " + Environment.UserName + ", " + Environment.MachineName;
+            EmailTaskDialog(sProgramName, sTitle, sText, sSubject, sBody + sDiagnostics, "Close");
+        }
+
+        private static int ShowTaskDialog(string sCaption, string sTitle, string sText, string[] buttons, int iDefault)
+        {
+            using (Form dialog = new Form())
+            {
+                dialog.Text = sCaption;
+                dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+                dialog.StartPosition = FormStartPosition.CenterScreen;
+                dialog.MinimizeBox = false;
+                dialog.MaximizeBox = false;
+                dialog.ShowInTaskbar = false;
+                dialog.AutoSize = true;
+                dialog.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+
+                FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(12) };
+                dialog.Controls.Add(panel);
+
+                Label title = new Label { Text = sTitle, AutoSize = true, MaximumSize = new Size(440, 0) };
+                title.Font = new Font(title.Font.FontFamily, title.Font.Size + 2, FontStyle.Bold);
+                panel.Controls.Add(title);
+                if (sText != "")
+                {
+                    panel.Controls.Add(new Label { Text = sText, AutoSize = true, MaximumSize = new Size(440, 0), Margin = new Padding(3, 9, 3, 9) });
+                }
+
+                int iChoice = iDefault;
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    int iButton = i + 1;
+                    Button button = new Button { Text = buttons[i], Width = 440, Height = 30, TextAlign = ContentAlignment.MiddleLeft };
+                    button.Click += (sender, e) =>
+                    {
+                        iChoice = iButton;
+                        dialog.Close();
+                    };
+                    panel.Controls.Add(button);
+                    if (iButton == iDefault)
+                    {
+                        dialog.AcceptButton = button;
+                        dialog.ActiveControl = button;
+                    }
+                }
+
+                dialog.ShowDialog();
+                return iChoice;
             }
         }
     }
