@@ -32,7 +32,9 @@ namespace Autodesk.AutoCAD.Host
             Assembly plugin = Assembly.LoadFrom(args[0]);
             var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
             var lispFunctions = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
-            foreach (MethodInfo method in plugin.GetTypes().SelectMany(t => t.GetMethods()))
+            // Like the host, the command classes the plug-in names are searched, else all its types.
+            Type[] types = plugin.GetCustomAttributes<CommandClassAttribute>().Select(c => c.Type).ToArray();
+            foreach (MethodInfo method in (types.Length > 0 ? types : plugin.GetTypes()).SelectMany(t => t.GetMethods()))
             {
                 var command = method.GetCustomAttribute<CommandMethodAttribute>();
                 if (command != null)

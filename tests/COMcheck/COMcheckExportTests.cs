@@ -92,7 +92,13 @@ namespace DorleRa.Tests.COMcheck
         private static List<string> Export(string dbPath, string filePath)
         {
             var rb = new ResultBuffer(new TypedValue((int)AdsCode.RTSTR, dbPath), new TypedValue((int)AdsCode.RTSTR, filePath));
-            return DialogCloser.Run(() => Elec.Lighting.COMcheck.UpdateWeb(rb));
+            using (var dialogs = new DialogDriver())
+            {
+                Elec.Lighting.COMcheck.UpdateWeb(rb);
+                // A message box's text is its caption, then its message: this keeps the message's
+                // first line.
+                return dialogs.Texts.Select(text => text.Split('\n')[1]).ToList();
+            }
         }
 
         private static IEnumerable<XElement> All(XDocument doc, string name) => doc.Descendants().Where(e => e.Name.LocalName == name);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
+using DorleRa.Tests.Helpers;
 using LogicNP.CryptoLicensing;
 using Microsoft.Win32;
 using Xunit;
@@ -13,7 +14,7 @@ namespace DorleRa.Tests.Licensing
     /// ever passes. Licence files go to a temporary application data folder (Mono reads
     /// XDG_CONFIG_HOME); the registry values the check writes are put back afterwards.
     /// </summary>
-    [Collection("WinForms dialogs")]
+    [Collection("Dialogs")]
     public class LicenceTests : IDisposable
     {
         private const string Program = "Electrical";
@@ -201,6 +202,39 @@ namespace DorleRa.Tests.Licensing
                 Console.SetOut(console);
             }
             Assert.Equal("\nProtection Plus license not in use.", output.ToString());
+        }
+
+        [Fact]
+        public void Start_ChecksTheLicenceAtLoadAndBeforeEachFunction()
+        {
+            string folder = Path.Combine(AppData, "project");
+            string db = ProjectDb.Create(folder);
+            string xml = Path.Combine(folder, "project.xml");
+            File.WriteAllText(xml, "<project />");
+            var rb = new Autodesk.AutoCAD.DatabaseServices.ResultBuffer(
+                new Autodesk.AutoCAD.DatabaseServices.TypedValue(5005, db),
+                new Autodesk.AutoCAD.DatabaseServices.TypedValue(5005, xml));
+            var commands = new Commands();
+
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                using (var dialogs = new DialogDriver())
+                {
+                    commands.Initialize();
+                    Assert.Null(commands.DMCOMcheckUpdateWeb(rb));
+                    Assert.Empty(dialogs.Texts);
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal("\nDorleRa Electrical is running unlicensed."
+                         + "\nDorleRa Electrical is not licensed. Use DMACTIVATE to activate a license.", output.ToString());
+            Assert.Equal("<project />", File.ReadAllText(xml));
         }
 
         [Fact]

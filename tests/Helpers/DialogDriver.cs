@@ -3,9 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Xunit;
 
-namespace DorleRa.Tests.Licensing
+namespace DorleRa.Tests.Helpers
 {
+    /// <summary>
+    /// Tests that open WinForms dialogs or capture the console share this collection, so they
+    /// never run in parallel.
+    /// </summary>
+    [CollectionDefinition("Dialogs", DisableParallelization = true)]
+    public class DialogsCollection
+    {
+    }
+
     /// <summary>
     /// Answers the modal WinForms dialogs that the code under test opens. A timer on the test's
     /// thread runs inside the dialog's message loop; each newly topmost dialog has its text
