@@ -69,6 +69,25 @@ namespace DorleRa.Tests.Licensing
         }
 
         /// <summary>
+        /// What the action writes on the host's command line (the console).
+        /// </summary>
+        private static string CommandLine(Action action)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>
         /// A licence file as the server would write it, without its signature.
         /// </summary>
         private static void SaveUnsignedLicenceFile()
@@ -190,18 +209,7 @@ namespace DorleRa.Tests.Licensing
             Assert.Equal("License is not currently installed.", DMLicense.GetExpirationText());
             Assert.False(DMLicense.Expired(Program));
 
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                DMLicense.PrintValidation(Program);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Equal("\nProtection Plus license not in use.", output.ToString());
+            Assert.Equal("\nProtection Plus license not in use.", CommandLine(() => DMLicense.PrintValidation(Program)));
         }
 
         [Fact]
@@ -216,24 +224,17 @@ namespace DorleRa.Tests.Licensing
                 new Autodesk.AutoCAD.DatabaseServices.TypedValue(5005, xml));
             var commands = new Commands();
 
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            using (var dialogs = new DialogDriver())
             {
-                using (var dialogs = new DialogDriver())
-                {
-                    commands.Initialize();
-                    Assert.Null(commands.DMCOMcheckUpdateWeb(rb));
-                    Assert.Empty(dialogs.Texts);
-                }
+                Assert.Equal("\nDorleRa Electrical is running unlicensed."
+                             + "\nDorleRa Electrical is not licensed. Use DMACTIVATE to activate a license.",
+                             CommandLine(() =>
+                             {
+                                 commands.Initialize();
+                                 Assert.Null(commands.DMCOMcheckUpdateWeb(rb));
+                             }));
+                Assert.Empty(dialogs.Texts);
             }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Equal("\nDorleRa Electrical is running unlicensed."
-                         + "\nDorleRa Electrical is not licensed. Use DMACTIVATE to activate a license.", output.ToString());
             Assert.Equal("<project />", File.ReadAllText(xml));
         }
 
