@@ -19,14 +19,16 @@ namespace DorleRa
     /// </summary>
     public class Commands : IExtensionApplication
     {
-        private const string ProgramName = "DorleRa Electrical";
+        // DMLicense takes the program name and puts "DorleRa " before it where it shows it.
+        private const string ProgramName = "Electrical";
+        private const string ProductName = "DorleRa " + ProgramName;
         private static readonly DateTime ReleaseDate = new DateTime(2026, 12, 1);
 
         public void Initialize()
         {
             if (!CheckLicense(true))
             {
-                WriteMessage("\n" + ProgramName + " is running unlicensed.");
+                WriteMessage("\n" + ProductName + " is running unlicensed.");
             }
         }
 
@@ -95,7 +97,7 @@ namespace DorleRa
         [CommandMethod("DMABOUT")]
         public void DMAbout()
         {
-            WriteMessage("\n" + ProgramName);
+            WriteMessage("\n" + ProductName);
             WriteMessage("\n" + DMLicense.NameString(ProgramName));
             WriteMessage("\n" + DMLicense.AboutString(ProgramName));
             WriteMessage("\n" + DMLicense.GetExpirationText());
@@ -105,12 +107,14 @@ namespace DorleRa
         [CommandMethod("DMLICENSEREMOVE")]
         public void DMLicenseRemove()
         {
+            DMLicense.Load(ProgramName);
             DMLicense.Remove();
         }
 
         [CommandMethod("DMLICENSEEXPIRE")]
         public void DMLicenseExpire()
         {
+            DMLicense.Load(ProgramName);
             DMLicense.CreateExpiredLicense(ProgramName);
         }
 
@@ -137,7 +141,7 @@ namespace DorleRa
             {
                 return true;
             }
-            WriteMessage("\n" + ProgramName + " is not licensed. Use DMACTIVATE to activate a license.");
+            WriteMessage("\n" + ProductName + " is not licensed. Use DMACTIVATE to activate a license.");
             return false;
         }
 

@@ -213,7 +213,7 @@ namespace DorleRa.Tests.Licensing
         }
 
         [Fact]
-        public void Start_ChecksTheLicenceAtLoadAndBeforeEachFunction()
+        public void Start_ChecksTheLicenceAtLoadAndBeforeEachFunctionAndRunsTheLicenceCommands()
         {
             string folder = Path.Combine(AppData, "project");
             string db = ProjectDb.Create(folder);
@@ -234,8 +234,16 @@ namespace DorleRa.Tests.Licensing
                                  Assert.Null(commands.DMCOMcheckUpdateWeb(rb));
                              }));
                 Assert.Empty(dialogs.Texts);
+
+                commands.DMActivate();
+                Assert.StartsWith("DorleRa Electrical License Activation", Assert.Single(dialogs.Texts));
             }
             Assert.Equal("<project />", File.ReadAllText(xml));
+
+            // Removal clears the licence objects; each licence command makes them again.
+            commands.DMLicenseRemove();
+            commands.DMLicenseExpire();
+            commands.DMLicenseRemove();
         }
 
         [Fact]
