@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
-using DorleRa.DB.Electrical;
 using DorleRa.Elec.Lighting;
 using DorleRa.Tests.Helpers;
 using DorleRa.Utilities.Lisp;
@@ -28,19 +27,12 @@ namespace DorleRa.Tests.COMcheck
             _dbPath = ProjectDb.Create(_folder);
             var db = new Jet64Lib.DBConnection();
             db.Open(_dbPath, false, false);
-            var roomS = new tblRoomS(db);
-            roomS.sName = "Office";
-            roomS.AddNew();
-            var roomL = new tblRoomL(db);
-            roomL.ixRoomS = 1; roomL.sNumber = "Open Office 101"; roomL.dArea = 400.5; roomL.dCeilingHeight = 9;
-            roomL.AddNew();
-            roomL.ixRoomS = 1; roomL.sNumber = "Storage 102"; roomL.dArea = 120;
-            roomL.AddNew();
+            Add(db, "tblRoomS", "sName", "Office");
+            Add(db, "tblRoomL", "ixRoomS", 1, "sNumber", "Open Office 101", "dArea", 400.5, "dCeilingHeight", 9.0);
+            Add(db, "tblRoomL", "ixRoomS", 1, "sNumber", "Storage 102", "dArea", 120.0);
             AddType(db, "A", "2x4 LED troffer", "LED", 1, null, 40.0, 0);
             AddType(db, "B", "Strip", "LONG_FLUOR", 2, "ELECTRONIC T8", null, 0.0625);
-            var group = new tblLtgGroup(db);
-            group.sName = "Canopy"; group.iNumber = 1; group.dArea = 500;
-            group.AddNew();
+            Add(db, "tblLtgGroup", "sName", "Canopy", "iNumber", 1, "dArea", 500.0);
             Place(db, 1, 1, 0, 0, 1, 1, 0, 0, 2, 1, 0, 0, 2, 2, 0, 0, 1, 0, 1, 0, 1, 0, 1, 0);
             db.Close();
         }
@@ -50,13 +42,22 @@ namespace DorleRa.Tests.COMcheck
             Directory.Delete(_folder, true);
         }
 
+        /// <summary>
+        /// Appends a record of field name/value pairs, as the plug-in's record classes write them.
+        /// </summary>
+        private static void Add(Jet64Lib.DBConnection db, string table, params object[] fields)
+        {
+            object data = fields;
+            object record;
+            Assert.True(db.Table(table, "ix" + table.Substring(3)));
+            Assert.True(db.Append(ref data, false, out record));
+        }
+
         private static void AddType(Jet64Lib.DBConnection db, string key, string desc, string type, double lamps,
                                     string ballast, double? watts, double kva, bool exempt = false)
         {
-            var ltgS = new tblLtgS(db);
-            ltgS.LF_KEY = key; ltgS.sDescription = desc; ltgS.sFixtureType = type; ltgS.NO_LAMP1 = lamps;
-            ltgS.BALLAST1 = ballast ?? ""; ltgS.dEnergyWatts = watts; ltgS.KVA1 = kva; ltgS.bExempt = exempt;
-            ltgS.AddNew();
+            Add(db, "tblLtgS", "LF_KEY", key, "sDescription", desc, "sFixtureType", type, "NO_LAMP1", lamps,
+                "BALLAST1", ballast ?? "", "dEnergyWatts", watts, "KVA1", kva, "bExempt", exempt);
         }
 
         /// <summary>
@@ -64,12 +65,9 @@ namespace DorleRa.Tests.COMcheck
         /// </summary>
         private static void Place(Jet64Lib.DBConnection db, params int[] values)
         {
-            var ltgL = new tblLtgL(db);
             for (int ix = 0; ix < values.Length; ix += 4)
             {
-                ltgL.ixLtgS = values[ix]; ltgL.ixRoomL = values[ix + 1];
-                ltgL.ixLtgGroup = values[ix + 2]; ltgL.iExempt = values[ix + 3];
-                ltgL.AddNew();
+                Add(db, "tblLtgL", "ixLtgS", values[ix], "ixRoomL", values[ix + 1], "ixLtgGroup", values[ix + 2], "iExempt", values[ix + 3]);
             }
         }
 

@@ -1,12 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace DorleRa.DB.Electrical
 {
     /// <summary>
-    /// Record buffer for tblRoomL, shaped like tblGlobalMemo (public, as the models take it); First
-    /// and Next walk the table in ixRoomL order.
+    /// Read-only record buffer for tblRoomL, in tblGlobalMemo's style (public, as the models take
+    /// it); First and Next walk the table in ixRoomL order.
     /// </summary>
     public class tblRoomL
     {
@@ -16,41 +14,14 @@ namespace DorleRa.DB.Electrical
         private string m_sNumber;
         private double? m_dArea;
         private double? m_dCeilingHeight;
-        private bool m_bAddNew;
-        private bool m_bEdit;
-        private int m_ixRoomLToEdit;
-        private bool m_ixRoomLSet;
-        private bool m_ixRoomSSet;
-        private bool m_sNumberSet;
-        private bool m_dAreaSet;
-        private bool m_dCeilingHeightSet;
         public tblRoomL(Jet64Lib.DBConnection _db)
         {
             database = _db;
-            m_bAddNew = false;
-            m_bEdit = false;
-            m_ixRoomLToEdit = 0;
             m_ixRoomL = 0;
             m_ixRoomS = 0;
             m_sNumber = "";
             m_dArea = null;
             m_dCeilingHeight = null;
-            clearAllFields();
-        }
-        public bool Seek(int index)
-        {
-            if (database != null)
-            {
-                database.Table("tblRoomL", "ixRoomL");
-                object obIndex = index; //box value type
-                object oReturn;
-                if (database.Seek(ref obIndex, out oReturn))
-                {
-                    TransferData(ref oReturn);
-                    return true;
-                }
-            }
-            return false;
         }
 
         public bool First()
@@ -83,133 +54,6 @@ namespace DorleRa.DB.Electrical
                 }
             }
             return false;
-        }
-        public void Close()
-        {
-            if (database != null)
-            {
-                database.CloseTable("tblRoomL");
-            }
-        }
-
-        public void SetCurrentIndex(string sIndex)
-        {
-            if (database != null)
-            {
-                database.Table("tblRoomL", sIndex);
-            }
-        }
-        public void AddNew()
-        {
-            m_bAddNew = true;
-            m_bEdit = false;
-            Update();
-        }
-
-        public void Edit()
-        {
-            m_bAddNew = false;
-            m_bEdit = true;
-            m_ixRoomLToEdit = m_ixRoomL;
-            Update();
-        }
-
-        public void Delete()
-        {
-            if (database != null)
-            {
-                database.Table("tblRoomL", "ixRoomL");
-                if (Seek(m_ixRoomL))
-                {
-                    database.Delete();
-                }
-            }
-        }
-
-        private void Update()
-        {
-            if (database == null)
-            {
-                return;
-            }
-            IList<object> data = new List<object>();
-            //transfer the values to the arguments array
-            if (m_ixRoomLSet)
-            {
-                data.Add("ixRoomL");
-                data.Add(m_ixRoomL);
-            }
-            if (m_ixRoomSSet)
-            {
-                data.Add("ixRoomS");
-                data.Add(m_ixRoomS);
-            }
-            if (m_sNumberSet)
-            {
-                data.Add("sNumber");
-                data.Add(m_sNumber);
-            }
-            if (m_dAreaSet)
-            {
-                data.Add("dArea");
-                data.Add(m_dArea);
-            }
-            if (m_dCeilingHeightSet)
-            {
-                data.Add("dCeilingHeight");
-                data.Add(m_dCeilingHeight);
-            }
-
-            int ixNumberFields = data.Count;
-            if (ixNumberFields == 0)
-            {
-                return;
-            }
-
-
-            object[] fieldData = new object[ixNumberFields];
-
-            int ix = 0;
-            foreach (object ob in data)
-            {
-                fieldData[ix] = ob;
-                ix = ix + 1;
-            }
-
-            object oFieldData = fieldData;
-
-            if (m_bAddNew)
-            {
-                if (database.Table("tblRoomL", "ixRoomL"))
-                {
-                    object oReturnData;
-                    database.Append(ref oFieldData, false, out oReturnData);
-                    TransferData(ref oReturnData);
-                }
-            }
-            else if (m_bEdit)
-            {
-                if (Seek(m_ixRoomLToEdit))
-                {
-                    object oReturnData;
-                    database.Replace(ref oFieldData, out oReturnData);
-
-                    TransferData(ref oReturnData);
-                }
-            }
-            m_bAddNew = false;
-            m_bEdit = false;
-            clearAllFields();
-        }
-
-        private void clearAllFields()
-        {
-            m_ixRoomLSet = false;
-            m_ixRoomSSet = false;
-            m_sNumberSet = false;
-            m_dAreaSet = false;
-            m_dCeilingHeightSet = false;
-            m_ixRoomLToEdit = 0;
         }
 
         private void TransferData(ref object passedRecord)
@@ -253,27 +97,19 @@ namespace DorleRa.DB.Electrical
                             // A null field (DBNull) reads as null.
                             m_dCeilingHeight = recordArray[ix + 1] as double?;
                         }
-
                     }
                 }
             }
-            clearAllFields();
         }
 
+        public Int32 ixRoomL { get => m_ixRoomL; }
 
-        //This property is called to get the value stored in ixRoomL
-        public Int32 ixRoomL { get => m_ixRoomL; set { m_ixRoomL = value; m_ixRoomLSet = true; } }
+        public Int32 ixRoomS { get => m_ixRoomS; }
 
-        //This property is called to get the value stored in ixRoomS
-        public Int32 ixRoomS { get => m_ixRoomS; set { m_ixRoomS = value; m_ixRoomSSet = true; } }
+        public string sNumber { get => m_sNumber; }
 
-        //This property is called to get the value stored in sNumber
-        public string sNumber { get => m_sNumber; set { m_sNumber = value; m_sNumberSet = true; } }
+        public double? dArea { get => m_dArea; }
 
-        //This property is called to get the value stored in dArea
-        public double? dArea { get => m_dArea; set { m_dArea = value; m_dAreaSet = true; } }
-
-        //This property is called to get the value stored in dCeilingHeight
-        public double? dCeilingHeight { get => m_dCeilingHeight; set { m_dCeilingHeight = value; m_dCeilingHeightSet = true; } }
+        public double? dCeilingHeight { get => m_dCeilingHeight; }
     }
 }
