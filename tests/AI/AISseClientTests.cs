@@ -21,7 +21,8 @@ namespace DorleRa.Tests.AI
             private readonly HttpListener _listener = new HttpListener();
             private readonly Task _serving;
 
-            public OneShotServer(int status, string contentType, string body)
+            /// <summary>With stall, the response stays open after the body, as a server that stops sending.</summary>
+            public OneShotServer(int status, string contentType, string body, bool stall = false)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
@@ -42,7 +43,10 @@ namespace DorleRa.Tests.AI
                     context.Response.ContentType = contentType;
                     byte[] bytes = Encoding.UTF8.GetBytes(body);
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
+                    if (!stall)
+                    {
+                        context.Response.Close();
+                    }
                 });
             }
 
@@ -125,6 +129,28 @@ namespace DorleRa.Tests.AI
             using (var server = new OneShotServer(200, "text/event-stream", "data: {\"type\":\"done\"}\n\n"))
             {
                 Assert.Equal(new[] { "done:::" }, (await Collect(server, new AIReviewRequest())).Select(Describe));
+            }
+        }
+
+        [Fact]
+        public async Task StalledStream_EndsWithCancellation_WhenTheCallerCancels()
+        {
+            using (var server = new OneShotServer(200, "text/event-stream", "data: {\"type\":\"content_delta\",\"text\":\"a\"}\n\n", stall: true))
+            using (var cts = new CancellationTokenSource())
+            {
+                var events = new List<string>();
+                Task reading = Task.Run(async () =>
+                {
+                    await foreach (AIReviewEvent ev in new AISseClient(server.Url).StreamAsync(new AIReviewRequest(), cts.Token))
+                    {
+                        events.Add(Describe(ev));
+                        // Cancelled while the next read waits on the silent server.
+                        cts.CancelAfter(300);
+                    }
+                });
+                Assert.Same(reading, await Task.WhenAny(reading, Task.Delay(TimeSpan.FromSeconds(20))));
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => reading);
+                Assert.Equal(new[] { "content_delta:a::" }, events);
             }
         }
 

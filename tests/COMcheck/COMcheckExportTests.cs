@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using DorleRa.Elec.Lighting;
 using DorleRa.Tests.Helpers;
 using DorleRa.Utilities.Lisp;
+using DorleRa.Utilities.Xml;
 using Xunit;
 
 namespace DorleRa.Tests.COMcheck
@@ -119,8 +122,18 @@ namespace DorleRa.Tests.COMcheck
             XDocument input = XDocument.Load(xml);
             All(input, "exteriorLightingZoneType").Single().Remove();
             input.Save(xml);
-            Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, xml));
-            Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, xml));
+            // A user's culture with a decimal comma still gets decimal points in the file.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, xml));
+                Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, xml));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             var doc = XDocument.Load(xml);
             var uses = All(doc, "activityUse").ToList();
@@ -142,6 +155,12 @@ namespace DorleRa.Tests.COMcheck
         [Fact]
         public void ExportToCxl_WritesKeysPositionsAndTypes()
         {
+            // A type whose fixture type name is not set is written with an empty fixtureType.
+            var db = new Jet64Lib.DBConnection();
+            db.Open(_dbPath, false, false);
+            AddType(db, "D", "Downlight", "", 1, null, 15.0, 0);
+            Place(db, 3, 2, 0, 0);
+            db.Close();
             string cxl = Sample("project.cxl");
             Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, cxl));
             Assert.Equal(new[] { "COMcheck export complete." }, Export(_dbPath, cxl));
@@ -156,11 +175,23 @@ namespace DorleRa.Tests.COMcheck
             Assert.Equal("Linear Fluorescent", Val(strip, "fixtureType"));
             Assert.Equal("ELECTRONIC_T8", Val(strip, "ballast"));
             Assert.Equal("2", Val(strip, "numberOfLamps"));
+            Assert.Equal("Bx1@62.5;Dx1@15", Fixtures(uses[1]));
+            Assert.Equal("", Val(All(new XDocument(uses[1]), "fixture").Last(), "fixtureType"));
             var exterior = All(doc, "exteriorUse").Single();
             Assert.Equal("Canopy", Val(exterior, "areaDescription"));
             Assert.Equal("Ax2@40", Fixtures(exterior));
             Assert.Equal("3", All(doc, "exteriorLightingZone").Single().Value);
         }
+
+        [Fact]
+        public void XmlHelper_FindsByNameThroughXPath_AndSkipsParentsWithoutTheChild()
+        {
+            var helper = new XmlHelper(Sample("project.xml"));
+            Assert.Equal("Office building", Val(helper.GetElementsByNameAndXpath("wholeBldgUse"), "areaDescription"));
+            Assert.Equal("1", Val(helper.GetParentByChildValue("wholeBldgUse", "floorArea", "1000"), "key"));
+            Assert.Null(helper.GetParentByChildValue("wholeBldgUse", "ceilingHeight", "9"));
+        }
+
         [Fact]
         public void Errors_AreShown_AndNothingIsWritten()
         {

@@ -59,6 +59,14 @@ namespace DorleRa.Tests.Database
             Assert.True(read.Seek("A1"));
             Assert.Equal("edited", read.sText);
             Assert.False(read.Seek(2));
+
+            // A new key set after the seek is written into the record that was loaded.
+            memo.Seek(1);
+            memo.ixGlobalMemo = 5;
+            memo.Edit();
+            read = new tblGlobalMemo(Reopen());
+            Assert.True(read.Seek("A1"));
+            Assert.Equal(5, read.ixGlobalMemo);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace DorleRa.AI
             if (_disposed) throw new ObjectDisposedException(nameof(ProjectReviewSession));
             ProjectName = projectName ?? ProjectName;
 
-            if (_currentTask != null && !_currentTask.IsCompleted)
+            while (_currentTask != null && !_currentTask.IsCompleted)
             {
                 try { _cts?.Cancel(); } catch { }
                 try { await _currentTask.ConfigureAwait(true); } catch { }

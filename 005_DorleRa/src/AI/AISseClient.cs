@@ -98,12 +98,25 @@ namespace DorleRa.AI
         {
             using var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
             using var reader = new StreamReader(stream);
-            while (!reader.EndOfStream && !cancellationToken.IsCancellationRequested)
+            // The line read takes no token, so cancelling disposes the response to end a read that
+            // waits on a server that stopped sending.
+            using var abortRead = cancellationToken.Register(response.Dispose);
+            while (!cancellationToken.IsCancellationRequested)
             {
                 // Reset the inactivity timer before EVERY line read, so the
                 // read is only abandoned when the stream goes quiet.
                 inactivityCts.CancelAfter(TimeSpan.FromSeconds(LambdaInactivitySeconds));
-                var line = await reader.ReadLineAsync().ConfigureAwait(false);
+                string line;
+                try
+                {
+                    line = await reader.ReadLineAsync().ConfigureAwait(false);
+                }
+                catch (Exception) when (cancellationToken.IsCancellationRequested)
+                {
+                    throw new OperationCanceledException(cancellationToken);
+                }
+                // A null line is the end of the stream.
+                if (line == null) yield break;
                 // Blank lines separate SSE events and carry no payload.
                 if (string.IsNullOrEmpty(line)) continue;
                 // Lines without the "data: " prefix, such as comments or event names, are ignored;

@@ -51,8 +51,9 @@ namespace DorleRa.AI
             ProjectName = projectName ?? ProjectName;
 
             // The previous run is cancelled and awaited before its token source is disposed, so
-            // the old stream never sees a disposed source.
-            if (_currentTask != null && !_currentTask.IsCompleted)
+            // the old stream never sees a disposed source. The check repeats, because a call made
+            // meanwhile may have started a run of its own while this one waited.
+            while (_currentTask != null && !_currentTask.IsCompleted)
             {
                 try { _cts?.Cancel(); } catch { }
                 // Errors from the superseded run are ignored; that run already reported them to

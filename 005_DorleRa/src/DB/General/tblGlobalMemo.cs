@@ -94,9 +94,12 @@ namespace DorleRa.DB.General
         {
             m_bAddNew = false;
             m_bEdit = true;
-            // Captures the record index before Update, because setting ixGlobalMemo to a new value
-            // would otherwise redirect which record is replaced.
-            m_ixGlobalMemoToEdit = m_ixGlobalMemo;
+            // The record replaced is the one loaded: when ixGlobalMemo was set to a new value, its
+            // setter kept the loaded index, and the new value is written into that record.
+            if (!m_ixGlobalMemoSet)
+            {
+                m_ixGlobalMemoToEdit = m_ixGlobalMemo;
+            }
             Update();
         }
 
@@ -192,7 +195,8 @@ namespace DorleRa.DB.General
             m_ixGlobalMemoSet = false;
             m_sKeySet = false;
             m_sTextSet = false;
-            // Clearing also resets the edit target, so each Edit must capture it again.
+            // Clearing also resets the edit target, so each Edit, or a new ixGlobalMemo, captures
+            // it again.
             m_ixGlobalMemoToEdit = 0;
         }
 
@@ -241,7 +245,7 @@ namespace DorleRa.DB.General
 
 
         //This property is called to get the value stored in ixGlobalMemo
-        public Int32 ixGlobalMemo { get => m_ixGlobalMemo; set { m_ixGlobalMemo = value; m_ixGlobalMemoSet = true; } }
+        public Int32 ixGlobalMemo { get => m_ixGlobalMemo; set { if (!m_ixGlobalMemoSet) { m_ixGlobalMemoToEdit = m_ixGlobalMemo; } m_ixGlobalMemo = value; m_ixGlobalMemoSet = true; } }
 
         //This property is called to get the value stored in sKey
         public string sKey { get => m_sKey; set { m_sKey = value; m_sKeySet = true; } }

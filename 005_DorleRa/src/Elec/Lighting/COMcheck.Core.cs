@@ -167,6 +167,11 @@ namespace DorleRa.Elec.Lighting
                 }
                 MessageBox.Show(errorMessage, "DorleRa Electrical");
             }
+            finally
+            {
+                // Closes the database on every outcome; a successful export has closed it already.
+                temp?.Dispose();
+            }
             return false;
         }
         private const string XmlNs = "http://energycode.pnl.gov/ns/ComCheckBuildingSchema";

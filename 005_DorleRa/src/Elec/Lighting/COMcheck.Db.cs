@@ -729,8 +729,8 @@ namespace DorleRa.Elec.Lighting
         }
 
         /// <summary>
-        /// Whole numbers print without decimals and others with two, using the current culture:
-        /// 120.0 gives "120" and 120.456 gives "120.46".
+        /// Whole numbers print without decimals and others with two, with a decimal point in any
+        /// culture: 120.0 gives "120" and 120.456 gives "120.46".
         /// </summary>
         private string StrFormatDouble(double value)
         {
@@ -738,7 +738,7 @@ namespace DorleRa.Elec.Lighting
             {
                 return ((int)value).ToString();
             }
-            return value.ToString("0.00");
+            return value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -833,7 +833,7 @@ namespace DorleRa.Elec.Lighting
                         }
                     }
                 }
-                if (fixturesList != null && fixturesList.Count <= 0)
+                if (fixturesList == null || fixturesList.Count <= 0)
                 {
                     return null;
                 }
@@ -959,9 +959,9 @@ namespace DorleRa.Elec.Lighting
                 fixture.Description = GetFixtureDescription(ltgSModel);
                 var fixtureTypeValue = "";
                 // The lookup uses the raw FixtureType, so TRACK_LIGHTING maps to "Track Lighting"
-                // while LightingType becomes LED. An unmapped type leaves FixtureType null.
+                // while LightingType becomes LED. An unmapped type gives an empty FixtureType.
                 FixtureTypeConvert.TryGetValue(ltgSModel.FixtureType, out fixtureTypeValue);
-                fixture.FixtureType = fixtureTypeValue;
+                fixture.FixtureType = fixtureTypeValue ?? "";
                 fixture.LampType = GetLampTypeOther(lightingType);
                 fixture.Ballast = GetBallastFromLtgS(ltgSModel);
                 fixture.NumberOfLamps = GetNumLampsFromLtgS(ltgSModel);

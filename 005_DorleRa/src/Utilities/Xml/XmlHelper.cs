@@ -127,9 +127,9 @@ namespace DorleRa.Utilities.Xml
 		public XElement GetElementsByNameAndXpath(string elementName)
 		{
 			string xpath;
-			if (DefaultNamespace != null) xpath = $"//{DefaultNamespace.NamespaceName}:{elementName}/";
-			else xpath = $"//{elementName}/";
-			return XmlDoc.XPathSelectElement(xpath);
+			if (DefaultNamespace != null) xpath = $"//ns:{elementName}";
+			else xpath = $"//{elementName}";
+			return XmlDoc.XPathSelectElement(xpath, NamespaceManager);
 		}
 
 		/// <summary>
@@ -359,8 +359,8 @@ namespace DorleRa.Utilities.Xml
 		public XElement GetParentByChildValue(string parentElementName, string childElementName, string childElementValue)
 		{
 			if (DefaultNamespace != null)
-				return XmlDoc.Descendants(DefaultNamespace + parentElementName).FirstOrDefault(e => e.Element(DefaultNamespace + childElementName).Value == childElementValue);
-			return XmlDoc.Descendants().Where(e => e.Name.LocalName == parentElementName).FirstOrDefault(e => e.Element(childElementName).Value == childElementValue);
+				return XmlDoc.Descendants(DefaultNamespace + parentElementName).FirstOrDefault(e => (string)e.Element(DefaultNamespace + childElementName) == childElementValue);
+			return XmlDoc.Descendants().Where(e => e.Name.LocalName == parentElementName).FirstOrDefault(e => (string)e.Element(childElementName) == childElementValue);
 		}
 
 		public XElement SetElementByXPath(string parentXPath, string elementName, object elementValue, string attributeName, string attributeValue)
