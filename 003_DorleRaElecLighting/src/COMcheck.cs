@@ -309,6 +309,11 @@ namespace DorleRa.Elec.Lighting
                 }
                 MessageBox.Show(errorMessage, "DorleRa Electrical");
             }
+            finally
+            {
+                // Closes the database on every outcome; a successful export has closed it already.
+                comCheck?.Dispose();
+            }
 
             return false;
         }
@@ -996,7 +1001,7 @@ namespace DorleRa.Elec.Lighting
 
         /// <summary>
         /// Whole numbers are written without decimals, others with two, e.g. 120.0 gives "120" and
-        /// 12.5 gives "12.50". The current culture decides the decimal separator.
+        /// 12.5 gives "12.50", with a decimal point in any culture.
         /// </summary>
         private string StrFormatDouble(double value)
         {
@@ -1004,7 +1009,7 @@ namespace DorleRa.Elec.Lighting
             {
                 return ((int)value).ToString();
             }
-            return value.ToString("0.00");
+            return value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -1324,9 +1329,9 @@ namespace DorleRa.Elec.Lighting
                         else
                         {
                             // Existing fixtures are merged, not replaced wholesale. A fixture
-                            // whose fixtureType text equals the LF_KEY, ignoring case, is
-                            // replaced. Others are appended at list position 0, and unmatched
-                            // existing fixtures are kept.
+                            // whose typeOfFixture (CXL) or fixtureType (XML) text equals the
+                            // LF_KEY, ignoring case, is replaced. Others are appended at list
+                            // position 0, and unmatched existing fixtures are kept.
                             foreach (Fixture fixture in fixtures)
                             {
                                 XElement newFixtureElement = CreateFixtureElement(false, fixture, 0);
@@ -1335,7 +1340,7 @@ namespace DorleRa.Elec.Lighting
                                     var existingFixtureElements = fixturesElement.Elements();
                                     var existingFixtureElement = existingFixtureElements.FirstOrDefault(e =>
                                     {
-                                        var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, "fixtureType");
+                                        var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, IsCxlFile ? "typeOfFixture" : "fixtureType");
                                         return fixtureTypeElement != null && fixtureTypeElement.Value.Equals(fixture.TypeOfFixture, StringComparison.OrdinalIgnoreCase);
                                     });
                                     if (existingFixtureElement != null)
@@ -1376,9 +1381,9 @@ namespace DorleRa.Elec.Lighting
                 fixture.Description = GetFixtureDescription(ltgSModel);
 
                 string strFixtureType = "";
-                // On a miss, TryGetValue overwrites the "" with null.
+                // On a miss, TryGetValue overwrites the "" with null, which becomes "" again below.
                 FixtureTypeConvert.TryGetValue(ltgSModel.FixtureType, out strFixtureType);
-                fixture.FixtureType = strFixtureType;
+                fixture.FixtureType = strFixtureType ?? "";
 
                 fixture.LampType = GetLampTypeOther(lightingType);
                 fixture.Ballast = GetBallastFromLtgS(ltgSModel);
@@ -1502,7 +1507,7 @@ namespace DorleRa.Elec.Lighting
         /// </summary>
         private bool IsFixtureFlour(Fixture fixture)
         {
-            return fixture.LightingType.IndexOf("FLOUR", StringComparison.OrdinalIgnoreCase) >= 0;
+            return fixture.LightingType.IndexOf("FLUOR", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private XElement GetExteriorUseElementFromXml(string areaDescription)
@@ -1787,8 +1792,9 @@ namespace DorleRa.Elec.Lighting
                         else
                         {
                             // Existing fixtures are merged, as for exterior uses. A match on
-                            // fixtureType text against LF_KEY, ignoring case, replaces the old
-                            // element, and anything else is appended with list position 0.
+                            // typeOfFixture (CXL) or fixtureType (XML) text against LF_KEY,
+                            // ignoring case, replaces the old element, and anything else is
+                            // appended with list position 0.
                             foreach (var fixture in fixtures)
                             {
                                 XElement newFixtureElement = CreateFixtureElement(true, fixture, 0);
@@ -1797,7 +1803,7 @@ namespace DorleRa.Elec.Lighting
                                     var existingFixtureElements = existingFixturesElement.Elements();
                                     var xExistingFixtureElement = existingFixtureElements.FirstOrDefault(e =>
                                     {
-                                        var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, "fixtureType");
+                                        var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, IsCxlFile ? "typeOfFixture" : "fixtureType");
                                         return fixtureTypeElement != null && fixtureTypeElement.Value.Equals(fixture.TypeOfFixture, StringComparison.OrdinalIgnoreCase);
                                     });
                                     if (xExistingFixtureElement != null)
