@@ -87,6 +87,11 @@ namespace DorleRa.AI
         private static readonly Dictionary<string, ProjectReviewSession> _sessionsByProject =
             new Dictionary<string, ProjectReviewSession>(StringComparer.OrdinalIgnoreCase);
 
+        // The project key each drawing last started a review under, so a drawing that was never
+        // saved, or whose database lies in another folder, finds its session again.
+        private static readonly Dictionary<string, string> _projectKeyByDocument =
+            new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
         // Host grid that shows the active session's container, or an empty-state prompt when the
         // active drawing has no review (or the active drawing is one we don't track).
         private readonly Grid _hostGrid;
@@ -144,6 +149,11 @@ namespace DorleRa.AI
             // key, so a review always has a session to run in even with no project or an unsaved
             // drawing.
             string key = ProjectKeyFromDbPath(projectDbPath) ?? ProjectKeyFromActiveDocument() ?? "__no-project__";
+            string docName = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Name;
+            if (!string.IsNullOrEmpty(docName))
+            {
+                _projectKeyByDocument[docName] = key;
+            }
 
             ProjectReviewSession session;
             if (!_sessionsByProject.TryGetValue(key, out session))
@@ -327,8 +337,13 @@ namespace DorleRa.AI
                 {
                     return null;
                 }
+                string startedKey;
+                if (_projectKeyByDocument.TryGetValue(doc.Name, out startedKey))
+                {
+                    return startedKey;
+                }
                 // A drawing that was never saved has a bare name rather than a rooted path; such
-                // drawings get no key and show the empty prompt.
+                // drawings, unless they started a review, get no key and show the empty prompt.
                 if (!Path.IsPathRooted(doc.Name))
                 {
                     return null; // new unsaved drawing - not a project
