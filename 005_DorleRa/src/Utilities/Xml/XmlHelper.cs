@@ -129,7 +129,7 @@ namespace DorleRa.Utilities.Xml
 			string xpath;
 			if (DefaultNamespace != null) xpath = $"//ns:{elementName}";
 			else xpath = $"//{elementName}";
-			return XmlDoc.XPathSelectElement(xpath, NamespaceManager);
+			return GetElementByXPath(xpath);
 		}
 
 		/// <summary>
