@@ -47,7 +47,7 @@ namespace DorleRa.Elec.Lighting
 
         #endregion
 
-        #region Constructors (1)
+        #region Constructors
 
         /// <summary>
         /// Failures are recorded with SetError instead of being thrown. Each early return leaves
@@ -101,7 +101,7 @@ namespace DorleRa.Elec.Lighting
         /// </summary>
         public static bool UpdateWeb(ResultBuffer rbArgs)
         {
-            COMcheck temp = null;
+            COMcheck comCheck = null;
             try
             {
                 var iterator = new ResultBufferIterator(rbArgs);
@@ -109,41 +109,41 @@ namespace DorleRa.Elec.Lighting
                 string xmlPath;
                 if (iterator.GetNext(out dbPath) && iterator.GetNext(out xmlPath))
                 {
-                    temp = new COMcheck(dbPath, xmlPath);
-                    if (temp.IsXmlLoaded && !temp.HasError)
+                    comCheck = new COMcheck(dbPath, xmlPath);
+                    if (comCheck.IsXmlLoaded && !comCheck.HasError)
                     {
-                        if (temp.Export())
+                        if (comCheck.Export())
                         {
-                            temp.Dispose();
+                            comCheck.Dispose();
                             MessageBox.Show("COMcheck export complete.", "DorleRa Electrical");
                             return true;
                         }
-                        else if (temp.HasError)
+                        else if (comCheck.HasError)
                         {
-                            MessageBox.Show(temp.ErrorMessage, "DorleRa Electrical");
+                            MessageBox.Show(comCheck.ErrorMessage, "DorleRa Electrical");
                         }
-                        else if (!string.IsNullOrEmpty(temp.StepDescription))
+                        else if (!string.IsNullOrEmpty(comCheck.StepDescription))
                         {
                             MessageBox.Show("COMcheck export failed while "
-                                            + temp.StepDescription + ".", "DorleRa Electrical");
+                                            + comCheck.StepDescription + ".", "DorleRa Electrical");
                         }
                         else
                         {
                             MessageBox.Show("COMcheck export failed.", "DorleRa Electrical");
                         }
                     }
-                    else if (temp.HasError)
+                    else if (comCheck.HasError)
                     {
-                        MessageBox.Show(temp.ErrorMessage, "DorleRa Electrical");
+                        MessageBox.Show(comCheck.ErrorMessage, "DorleRa Electrical");
                     }
-                    else if (!temp.IsXmlLoaded)
+                    else if (!comCheck.IsXmlLoaded)
                     {
                         MessageBox.Show("COMcheck export failed. "
                                         + "Unable to read COMcheck file.", "DorleRa Electrical");
                     }
                     else
                     {
-                        MessageBox.Show(temp.ErrorMessage, "DorleRa Electrical");
+                        MessageBox.Show(comCheck.ErrorMessage, "DorleRa Electrical");
                     }
                 }
                 else
@@ -157,20 +157,20 @@ namespace DorleRa.Elec.Lighting
                                                   + "Unable to export to COMcheck.");
                 // The recorded error is preferred over the step text, so the message names the
                 // cause when one was set.
-                if (temp != null && temp.HasError)
+                if (comCheck != null && comCheck.HasError)
                 {
-                    errorMessage += "\n\n" + temp.ErrorMessage;
+                    errorMessage += "\n\n" + comCheck.ErrorMessage;
                 }
-                else if (temp != null && !string.IsNullOrEmpty(temp.StepDescription))
+                else if (comCheck != null && !string.IsNullOrEmpty(comCheck.StepDescription))
                 {
-                    errorMessage += "\n\n" + temp.StepDescription;
+                    errorMessage += "\n\n" + comCheck.StepDescription;
                 }
                 MessageBox.Show(errorMessage, "DorleRa Electrical");
             }
             finally
             {
                 // Closes the database on every outcome; a successful export has closed it already.
-                temp?.Dispose();
+                comCheck?.Dispose();
             }
             return false;
         }
