@@ -132,15 +132,15 @@ namespace DorleRa.Elec.Lighting
         /// </summary>
         private double GetAverageActivityTypeDescriptionLength(string input)
         {
-            var input_length = input.Length;
+            var total_length = input.Length;
             var count = 1;
             foreach (ActivityType activityType in Enum.GetValues(typeof(ActivityType)))
             {
                 var desc = activityType.GetDescription();
-                input_length += desc.Length;
+                total_length += desc.Length;
                 count++;
             }
-            return (double)input_length / count;
+            return (double)total_length / count;
         }
 
         /// <summary>
@@ -231,10 +231,10 @@ namespace DorleRa.Elec.Lighting
                 roomNames = new List<string>();
                 foreach (var activityUseElement in XmlFileHelper.GetElements("activityUse"))
                 {
-                    var areaDescElement = XmlFileHelper.GetElementValueByName(activityUseElement, "areaDescription");
-                    if (!string.IsNullOrEmpty(areaDescElement) && !roomNames.Contains(areaDescElement))
+                    var roomName = XmlFileHelper.GetElementValueByName(activityUseElement, "areaDescription");
+                    if (!string.IsNullOrEmpty(roomName) && !roomNames.Contains(roomName))
                     {
-                        roomNames.Add(areaDescElement);
+                        roomNames.Add(roomName);
                     }
                 }
             }
@@ -818,9 +818,8 @@ namespace DorleRa.Elec.Lighting
                     fixturesList = new List<Fixture>();
                     foreach (var fixtureWithCount in groupedFixtures)
                     {
-                        // The grouping key is the schedule index IxLtgS, not a count.
-                        var count = fixtureWithCount.Key;
-                        var infoFixture = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == count);
+                        var ixLtgS = fixtureWithCount.Key;
+                        var infoFixture = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == ixLtgS);
                         if (infoFixture != null && infoFixture.BExempt == false)
                         {
                             var quantity = fixtureWithCount.Count();
@@ -879,20 +878,20 @@ namespace DorleRa.Elec.Lighting
                 }
                 if (existingExteriorUse != null)
                 {
-                    var exteriorLigthingSpaceElement = XmlFileHelper.GetElementByParentAndName(existingExteriorUse,
+                    var exteriorLightingSpaceElement = XmlFileHelper.GetElementByParentAndName(existingExteriorUse,
                                                                     "exteriorLightingSpace");
-                    if (exteriorLigthingSpaceElement == null)
+                    if (exteriorLightingSpaceElement == null)
                     {
-                        exteriorLigthingSpaceElement = CreateExteriorLightingSpaceElement(
+                        exteriorLightingSpaceElement = CreateExteriorLightingSpaceElement(
                                                        exteriorType,
                                                        areaDescription,
                                                        quantityNumber,
                                                        quantityUnits);
-                        existingExteriorUse.Add(exteriorLigthingSpaceElement);
+                        existingExteriorUse.Add(exteriorLightingSpaceElement);
                     }
-                    if (exteriorLigthingSpaceElement != null)
+                    if (exteriorLightingSpaceElement != null)
                     {
-                        var fixturesElement = XmlFileHelper.GetElementByParentAndName(exteriorLigthingSpaceElement,
+                        var fixturesElement = XmlFileHelper.GetElementByParentAndName(exteriorLightingSpaceElement,
                                                                                       "fixtures");
                         // Without a fixtures element, a new one holds all of the group's fixtures.
                         // An existing one is merged fixture by fixture.
@@ -901,7 +900,7 @@ namespace DorleRa.Elec.Lighting
                             var newFixturesElement = CreateFixturesElement(false, fixturesList);
                             if (newFixturesElement != null)
                             {
-                                exteriorLigthingSpaceElement.Add(newFixturesElement);
+                                exteriorLightingSpaceElement.Add(newFixturesElement);
                             }
                         }
                         else if (fixturesList != null)
@@ -1036,7 +1035,7 @@ namespace DorleRa.Elec.Lighting
                             new System.Xml.Linq.XElement(ns + "description", new System.Xml.Linq.XCData(fixture.Description)),
                             new System.Xml.Linq.XElement(ns + "fixtureType", new System.Xml.Linq.XCData(fixture.FixtureType)),
                             new System.Xml.Linq.XElement(ns + "lampType", fixture.LampType),
-                            IsFixtureFlour(fixture) ? new System.Xml.Linq.XElement(ns + "ballast", fixture.Ballast) : null,
+                            IsFixtureFluorescent(fixture) ? new System.Xml.Linq.XElement(ns + "ballast", fixture.Ballast) : null,
                             new System.Xml.Linq.XElement(ns + "numberOfLamps", fixture.NumberOfLamps),
                             new System.Xml.Linq.XElement(ns + "fixtureWattage", fixture.FixtureWattage),
                             new System.Xml.Linq.XElement(ns + "quantity", fixture.Quantity)
@@ -1078,7 +1077,7 @@ namespace DorleRa.Elec.Lighting
         /// <summary>
         /// The substring match covers both LONG_FLUOR and COMP_FLUOR.
         /// </summary>
-        private bool IsFixtureFlour(Fixture fixture)
+        private bool IsFixtureFluorescent(Fixture fixture)
         {
             return fixture.LightingType.IndexOf("FLUOR",
                 StringComparison.OrdinalIgnoreCase) >= 0;
@@ -1159,8 +1158,8 @@ namespace DorleRa.Elec.Lighting
                     fixturesList = new List<Fixture>();
                     foreach (var fixtureWithCount in groupedFixtures)
                     {
-                        var count = fixtureWithCount.Key;
-                        var infoFixture = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == count);
+                        var ixLtgS = fixtureWithCount.Key;
+                        var infoFixture = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == ixLtgS);
                         if (infoFixture != null && infoFixture.BExempt == false)
                         {
                             var quantity = fixtureWithCount.Count();
@@ -1259,8 +1258,8 @@ namespace DorleRa.Elec.Lighting
                 fixturesList = new List<Fixture>();
                 foreach (var fixtureWithCount in groupedFixtures)
                 {
-                    var count = fixtureWithCount.Key;
-                    var infoFixture = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == count);
+                    var ixLtgS = fixtureWithCount.Key;
+                    var infoFixture = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == ixLtgS);
                     if (infoFixture != null && infoFixture.BExempt == false)
                     {
                         var quantity = fixtureWithCount.Count();
@@ -1360,14 +1359,14 @@ namespace DorleRa.Elec.Lighting
                     }
                     if (intLightingSpaceElement != null)
                     {
-                        var newFixturesElement = XmlFileHelper.GetElementByParentAndName(intLightingSpaceElement,
+                        var fixturesElement = XmlFileHelper.GetElementByParentAndName(intLightingSpaceElement,
                                                                                          "fixtures");
-                        if (newFixturesElement == null)
+                        if (fixturesElement == null)
                         {
-                            var addFixturesElement = CreateFixturesElement(true, fixturesList);
-                            if(addFixturesElement != null)
+                            var newFixturesElement = CreateFixturesElement(true, fixturesList);
+                            if(newFixturesElement != null)
                             {
-                                intLightingSpaceElement.Add(addFixturesElement);
+                                intLightingSpaceElement.Add(newFixturesElement);
                             }
                         }
                         else
@@ -1378,7 +1377,7 @@ namespace DorleRa.Elec.Lighting
                                 var newFixtureElement = CreateFixtureElement(true, fixture, 0);
                                 if (newFixtureElement != null)
                                 {
-                                    var existingFixtureElement = newFixturesElement.Elements()
+                                    var existingFixtureElement = fixturesElement.Elements()
                                         .FirstOrDefault(e => {
                                             var fixtureTypeElement = XmlFileHelper.GetElementByParentAndName(e, IsCxlFile ? "typeOfFixture" : "fixtureType");
                                             return fixtureTypeElement != null && fixtureTypeElement.Value.Equals(fixture.TypeOfFixture,
@@ -1390,7 +1389,7 @@ namespace DorleRa.Elec.Lighting
                                     }
                                     else
                                     {
-                                        newFixturesElement.Add(newFixtureElement);
+                                        fixturesElement.Add(newFixtureElement);
                                     }
                                 }
                             }
@@ -1565,7 +1564,7 @@ namespace DorleRa.Elec.Lighting
             {ExteriorType.EXTERIOR_STAIRWAY, 1.0},
         };
 
-        public static Dictionary<ActivityType2009, double> InteriorPowerDesnsityLookup2009 = new Dictionary<ActivityType2009, double>
+        public static Dictionary<ActivityType2009, double> InteriorPowerDensityLookup2009 = new Dictionary<ActivityType2009, double>
         {
             {ActivityType2009.ACTIVITY_AUTO_REPAIR, 0.9},
             {ActivityType2009.ACTIVITY_LAW_COURTHOUSE, 1.2},

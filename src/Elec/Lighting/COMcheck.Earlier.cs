@@ -1123,7 +1123,7 @@ namespace DorleRa.Elec.Lighting
         /// <summary>
         /// Activity types not listed here give 0 when read with TryGetValue.
         /// </summary>
-        public static Dictionary<ActivityType, double> InteriorPowerDesnsityLookup = new Dictionary<ActivityType, double>
+        public static Dictionary<ActivityType, double> InteriorPowerDensityLookup = new Dictionary<ActivityType, double>
         {
             { ActivityType.ACTIVITY_AUTO_REPAIR       , 0.9 },
             { ActivityType.ACTIVITY_LAW_COURTHOUSE    , 1.2 },
@@ -1463,7 +1463,7 @@ namespace DorleRa.Elec.Lighting
                             new XElement(ns + "description", new XCData(fixture.Description)),
                             new XElement(ns + "fixtureType", new XCData(fixture.FixtureType)),
                             new XElement(ns + "lampType", fixture.LampType),
-                            IsFixtureFlour(fixture) ? new XElement(ns + "ballast", fixture.Ballast) : null,
+                            IsFixtureFluorescent(fixture) ? new XElement(ns + "ballast", fixture.Ballast) : null,
                             new XElement(ns + "numberOfLamps", fixture.NumberOfLamps),
                             new XElement(ns + "fixtureWattage", fixture.FixtureWattage),
                             new XElement(ns + "quantity", fixture.Quantity)
@@ -1505,7 +1505,7 @@ namespace DorleRa.Elec.Lighting
         /// <summary>
         /// Matches the LONG_FLUOR and COMP_FLUOR names, ignoring case.
         /// </summary>
-        private bool IsFixtureFlour(Fixture fixture)
+        private bool IsFixtureFluorescent(Fixture fixture)
         {
             return fixture.LightingType.IndexOf("FLUOR", StringComparison.OrdinalIgnoreCase) >= 0;
         }
@@ -1733,7 +1733,7 @@ namespace DorleRa.Elec.Lighting
                     var ceilingHeight   = Math.Round(roomL.CeilingHeight ?? 0, 2);
                     var activityDesc    = areaDescription;
                     var powerDensity    = 0.0;
-                    InteriorPowerDesnsityLookup.TryGetValue(activityType, out powerDensity);
+                    InteriorPowerDensityLookup.TryGetValue(activityType, out powerDensity);
                     var listPosition    = GenerateRoomPosition();
                     var internalLoad    = 0.0;
                     InternalLoadLookup.TryGetValue(activityType, out internalLoad);
