@@ -448,7 +448,7 @@ namespace DorleRa.Elec.Lighting
                     {
                         zoneTypeElement = new System.Xml.Linq.XElement("exteriorLightingZoneType",
                                                                        ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
-                        var zoneElement = new System.Xml.Linq.XElement("exteriorLightingZone", 3);
+                        var zoneElement = new System.Xml.Linq.XElement("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
                         lightingElement.Add(zoneTypeElement);
                         lightingElement.Add(zoneElement);
                     }
@@ -467,7 +467,7 @@ namespace DorleRa.Elec.Lighting
                 {
                     if (IsCxlFile)
                     {
-                        XmlFileHelper.SetElementByName("exteriorLightingZone", 3);
+                        XmlFileHelper.SetElementByName("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
                         XmlFileHelper.SetElementByName("exteriorLightingZoneType",
                             ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
                     }
@@ -513,7 +513,7 @@ namespace DorleRa.Elec.Lighting
                 {
                     // The CXL path sets the zone to EXT_ZONE_OTHER whenever there are lighting
                     // groups, replacing any value already in the file.
-                    XmlFileHelper.SetElementByName("exteriorLightingZone", 3);
+                    XmlFileHelper.SetElementByName("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
                     XmlFileHelper.SetElementByName("exteriorLightingZoneType",
                                                    ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
                     foreach (var exteriorGrpL in LightingGroupListDb)
@@ -1173,7 +1173,7 @@ namespace DorleRa.Elec.Lighting
                     }
                 }
                 // Local variables used to define new element
-                var key = (int)roomL.IxRoomL;
+                var key = roomL.IxRoomL;
                 var wholeBldgType = WholeBldgType.WHOLE_BUILDING_OFFICE;
                 var areaDescription = roomL.Number;
                 // Rounded to two places before formatting; for example 250.456 becomes 250.46.
@@ -1305,7 +1305,7 @@ namespace DorleRa.Elec.Lighting
                 newActivityUseElement = GetActivityUseElementFromXml(roomL.Number);
                 if (newActivityUseElement == null)
                 {
-                    var key = (int)roomL.IxRoomL;
+                    var key = roomL.IxRoomL;
                     var ceilingHeight = Math.Round(roomL.CeilingHeight.GetValueOrDefault(), 2);
                     var areaDescription = roomL.Number;
                     var activityDescription = roomL.Number;

@@ -733,7 +733,7 @@ namespace DorleRa.Elec.Lighting
                     if (IsCxlFile)
                     {
                         zoneElement = new XElement("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
-                        var xLightingZoneDescription = new XElement("exteriorLightingZone", 3);
+                        var xLightingZoneDescription = new XElement("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
                         ltgElement.Add(zoneElement);
                         ltgElement.Add(xLightingZoneDescription);
                     }
@@ -749,7 +749,7 @@ namespace DorleRa.Elec.Lighting
             {
                 if (IsCxlFile)
                 {
-                    XmlFileHelper.SetElementByName("exteriorLightingZone", 3);
+                    XmlFileHelper.SetElementByName("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
                     XmlFileHelper.SetElementByName("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
                 }
                 else
@@ -797,7 +797,7 @@ namespace DorleRa.Elec.Lighting
                 if (LightingGroupListDb != null && LightingGroupListDb.Count > 0)
                 {
                     // these are hardcoded values
-                    XmlFileHelper.SetElementByName("exteriorLightingZone", 3);
+                    XmlFileHelper.SetElementByName("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
                     XmlFileHelper.SetElementByName("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
 
                     foreach (LtgGroupModel lightingGroup in LightingGroupListDb)
