@@ -39,7 +39,7 @@ namespace DorleRa.DB.Utils
             {
                 _database.Table(TableName, IndexName);
                 // Seek takes the key by ref as object, so the int is boxed first.
-                object obIndex = (object)(int)index;
+                object obIndex = index;
                 if (_database.Seek(ref obIndex, out seekReturn))
                 {
                     return true;
