@@ -187,7 +187,7 @@ namespace DorleRa.Tests.COMcheck
         public void XmlHelper_FindsByNameThroughXPath_AndSkipsParentsWithoutTheChild()
         {
             var helper = new XmlHelper(Sample("project.xml"));
-            Assert.Equal("Office building", Val(helper.GetElementsByNameAndXpath("wholeBldgUse"), "areaDescription"));
+            Assert.Equal("Office building", Val(helper.GetElementByNameAndXPath("wholeBldgUse"), "areaDescription"));
             Assert.Equal("1", Val(helper.GetParentByChildValue("wholeBldgUse", "floorArea", "1000"), "key"));
             Assert.Null(helper.GetParentByChildValue("wholeBldgUse", "ceilingHeight", "9"));
         }

@@ -124,7 +124,7 @@ namespace DorleRa.Utilities.Xml
 			}
 		}
 
-		public XElement GetElementsByNameAndXpath(string elementName)
+		public XElement GetElementByNameAndXPath(string elementName)
 		{
 			string xpath;
 			if (DefaultNamespace != null) xpath = $"//ns:{elementName}";
@@ -277,8 +277,7 @@ namespace DorleRa.Utilities.Xml
 		public IEnumerable<XElement> GetElements(string elementName)
 		{
 			if (XmlDoc == null) return null;
-			XName fullyQualELeName = GetNsElementName(elementName);
-			return XmlDoc.Descendants(fullyQualELeName);
+			return XmlDoc.Descendants(GetNsElementName(elementName));
 		}
 
 		public string GetElementValueByName(XElement parentElement, string elementName)
@@ -302,8 +301,7 @@ namespace DorleRa.Utilities.Xml
 		public XElement GetElement(XElement parentElement, string elementName)
 		{
 			if (parentElement == null) return null;
-			XName fullyQualELeName = GetNsElementName(elementName);
-			return parentElement.Element(fullyQualELeName);
+			return parentElement.Element(GetNsElementName(elementName));
 		}
 
 		public string GetElementValueByName(string parentElementName, string elementName)
@@ -314,15 +312,14 @@ namespace DorleRa.Utilities.Xml
 			return theElem.Value;
 		}
 
-		public XElement GetElementByParentChildValue(string elementName, string childName, string attributeValue)
+		public XElement GetElementByParentChildValue(string elementName, string childName, string childValue)
 		{
 			if (XmlDoc != null)
 			{
 				IEnumerable<XElement> elements;
 				if (DefaultNamespace != null)
 				{
-					XName fullyQualELeName = XName.Get(elementName, DefaultNamespace.NamespaceName);
-					elements = XmlDoc.Descendants(fullyQualELeName);
+					elements = XmlDoc.Descendants(XName.Get(elementName, DefaultNamespace.NamespaceName));
 				}
 				else
 				{
@@ -332,7 +329,7 @@ namespace DorleRa.Utilities.Xml
 				if (elements == null || elements.Count() == 0)
 					return null;
 
-				string normalizedAttributeValue = NormalizeXmlValue(attributeValue);
+				string normalizedChildValue = NormalizeXmlValue(childValue);
 				// Values are trimmed and compared case-insensitively, so " ABC" matches "abc".
 				return elements.FirstOrDefault(e =>
 				{
@@ -342,7 +339,7 @@ namespace DorleRa.Utilities.Xml
 
 					if (childElement == null) return false;
 					return NormalizeXmlValue(childElement.Value)
-						.Equals(normalizedAttributeValue, StringComparison.OrdinalIgnoreCase);
+						.Equals(normalizedChildValue, StringComparison.OrdinalIgnoreCase);
 				});
 			}
 			return null;
