@@ -234,14 +234,14 @@ namespace DorleRa.AI
                 // click cannot break the panel.
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager
                     .ExecuteInApplicationContext(
-                        new Autodesk.AutoCAD.ApplicationServices.ExecuteInApplicationContextCallback(state =>
+                        state =>
                         {
                             string[] refs = (string[])state;
                             Autodesk.AutoCAD.ApplicationServices.Document doc =
                                 Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                             if (doc == null) return;
                             doc.Editor.WriteMessage("\nAI Review: clicked EIDs " + string.Join(", ", refs) + "\n");
-                        }),
+                        },
                         ids);
             }
             catch
