@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 using DorleRa.Tests.Helpers;
+using DorleRa.Utilities.Lisp;
 using LogicNP.CryptoLicensing;
 using Microsoft.Win32;
 using Xunit;
@@ -220,8 +221,8 @@ namespace DorleRa.Tests.Licensing
             string xml = Path.Combine(folder, "project.xml");
             File.WriteAllText(xml, "<project />");
             var rb = new Autodesk.AutoCAD.DatabaseServices.ResultBuffer(
-                new Autodesk.AutoCAD.DatabaseServices.TypedValue(5005, db),
-                new Autodesk.AutoCAD.DatabaseServices.TypedValue(5005, xml));
+                new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)AdsCode.RTSTR, db),
+                new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)AdsCode.RTSTR, xml));
             var commands = new Commands();
 
             using (var dialogs = new DialogDriver())
