@@ -727,22 +727,22 @@ namespace DorleRa.Elec.Lighting
             }
             if (string.IsNullOrEmpty(ExteriorLightingZoneTypeValue))
             {
-                XElement zoneElement = null;
+                XElement zoneTypeElement = null;
                 if (ltgElement != null)
                 {
                     if (IsCxlFile)
                     {
-                        zoneElement = new XElement("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
-                        var xLightingZoneDescription = new XElement("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
+                        zoneTypeElement = new XElement("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
+                        var zoneElement = new XElement("exteriorLightingZone", (int)ExteriorLightingZoneType.EXT_ZONE_OTHER);
+                        ltgElement.Add(zoneTypeElement);
                         ltgElement.Add(zoneElement);
-                        ltgElement.Add(xLightingZoneDescription);
                     }
                     else
                     {
-                        zoneElement = new XElement("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
-                        ltgElement.Add(zoneElement);
+                        zoneTypeElement = new XElement("exteriorLightingZoneType", ExteriorLightingZoneType.EXT_ZONE_OTHER.ToString());
+                        ltgElement.Add(zoneTypeElement);
                     }
-                    return (zoneElement != null);
+                    return (zoneTypeElement != null);
                 }
             }
             else if (ExteriorLightingZoneTypeValue == ExteriorLightingZoneType.EXT_ZONE_UNSPECIFIED.ToString())
@@ -1228,22 +1228,22 @@ namespace DorleRa.Elec.Lighting
                 List<Fixture> fixtures = null;
 
                 // get all fixtures in this lighting group
-                IEnumerable<IGrouping<long, LtgLModel>> fixturesByLampType = FixtureListDb.Where(a => a.IxLtgGroup == ltgGroup.IxLtgGroup && (a.IExempt != -1 || a.IExempt == null)).GroupBy(a => a.IxLtgS);
+                IEnumerable<IGrouping<long, LtgLModel>> groupedFixtures = FixtureListDb.Where(a => a.IxLtgGroup == ltgGroup.IxLtgGroup && (a.IExempt != -1 || a.IExempt == null)).GroupBy(a => a.IxLtgS);
                 // Fixtures with IExempt -1 were dropped above, and a null IExempt counts as not
                 // exempt. Each group holds every fixture of one schedule type, so its count is the
                 // fixture quantity.
-                if (fixturesByLampType != null && fixturesByLampType.Count() > 0)
+                if (groupedFixtures != null && groupedFixtures.Count() > 0)
                 {
                     fixtures = new List<Fixture>();
-                    foreach (IGrouping<long, LtgLModel> lampTypeGroup in fixturesByLampType)
+                    foreach (IGrouping<long, LtgLModel> fixtureWithCount in groupedFixtures)
                     {
-                        int ixLtgS = (int)lampTypeGroup.Key;
+                        int ixLtgS = (int)fixtureWithCount.Key;
                         LtgSModel ltgS = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == ixLtgS);
                         // Schedule types that are missing or flagged BExempt are skipped. Their
                         // fixtures are not counted anywhere.
                         if (ltgS != null && ltgS.BExempt == false)
                         {
-                            int qty = lampTypeGroup.Count();
+                            int qty = fixtureWithCount.Count();
                             Fixture fixture = CreateFixture(ltgS);
                             if (fixture != null)
                             {
@@ -1574,16 +1574,16 @@ namespace DorleRa.Elec.Lighting
             {
                 // Get all of the Fixtures for the room (uses the Fixture list fetched from the Fixture table, not the Room table).
                 // Group each total by the LTG_S key. Each key will represent a single Lighting Schedule type of fixture.
-                IEnumerable<IGrouping<long, LtgLModel>> fixturesByLampType = FixtureListDb.Where(a => a.IxRoomL == roomL.IxRoomL && a.IxLtgGroup == 0 && (a.IExempt != -1 || a.IExempt == null)).GroupBy(a => a.IxLtgS);
+                IEnumerable<IGrouping<long, LtgLModel>> groupedFixtures = FixtureListDb.Where(a => a.IxRoomL == roomL.IxRoomL && a.IxLtgGroup == 0 && (a.IExempt != -1 || a.IExempt == null)).GroupBy(a => a.IxLtgS);
 
                 List<Fixture> fixtures = null;
-                if (fixturesByLampType != null && fixturesByLampType.Count() > 0)
+                if (groupedFixtures != null && groupedFixtures.Count() > 0)
                 {
                     fixtures = new List<Fixture>();
-                    foreach (IGrouping<long, LtgLModel> lampTypeGroup in fixturesByLampType)
+                    foreach (IGrouping<long, LtgLModel> fixtureWithCount in groupedFixtures)
                     {
-                        int ixLtgS = (int)lampTypeGroup.Key;
-                        int qty    = lampTypeGroup.Count();
+                        int ixLtgS = (int)fixtureWithCount.Key;
+                        int qty    = fixtureWithCount.Count();
 
                         LtgSModel ltgS = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == ixLtgS);
                         if (ltgS != null && !ltgS.BExempt)
@@ -1600,7 +1600,7 @@ namespace DorleRa.Elec.Lighting
 
                 // The key is the database room index, while listPosition comes from the run's
                 // counter, so the two usually differ.
-                var xListPosition = (int)roomL.IxRoomL;
+                var key = (int)roomL.IxRoomL;
                 var wholeBldgType = WholeBldgType.WHOLE_BUILDING_OFFICE;
                 var areaDescription = roomL.Number;
                 var ceilingHeight = Math.Round(roomL.CeilingHeight ?? 0, 2);
@@ -1618,7 +1618,7 @@ namespace DorleRa.Elec.Lighting
                     XNamespace ns = XmlFileHelper.DefaultNamespace;
                     wholeBldgUseElement = new XElement(ns + "wholeBldgUse",
                         new XElement(ns + "wholeBldgType", wholeBldgType.ToString()),
-                        new XElement(ns + "key", xListPosition),
+                        new XElement(ns + "key", key),
                         new XElement(ns + "areaDescription", new XCData(areaDescription)),
                         new XElement(ns + "powerDensity", powerDensity),
                         new XElement(ns + "internalLoad", internalLoad),
@@ -1675,16 +1675,16 @@ namespace DorleRa.Elec.Lighting
 
             // Get all of the Fixtures for the room (uses the Fixture list fetched from the Fixture table, not the Room table).
             // Group each total by the LTG_S key. Each key will represent a single Lighting Schedule type of fixture.
-            IEnumerable<IGrouping<long, LtgLModel>> fixturesByLampType = this.FixtureListDb.Where(a => a.IxRoomL == roomL.IxRoomL && a.IxLtgGroup == 0 && (a.IExempt != -1 || a.IExempt == null)).GroupBy(a => a.IxLtgS);
+            IEnumerable<IGrouping<long, LtgLModel>> groupedFixtures = this.FixtureListDb.Where(a => a.IxRoomL == roomL.IxRoomL && a.IxLtgGroup == 0 && (a.IExempt != -1 || a.IExempt == null)).GroupBy(a => a.IxLtgS);
 
             List<Fixture> fixtures = new List<Fixture>();
-            if (fixturesByLampType != null && fixturesByLampType.Count() > 0)
+            if (groupedFixtures != null && groupedFixtures.Count() > 0)
             {
                 fixtures = new List<Fixture>();
-                foreach (IGrouping<long, LtgLModel> lampTypeGroup in fixturesByLampType)
+                foreach (IGrouping<long, LtgLModel> fixtureWithCount in groupedFixtures)
                 {
-                    int ixLtgS = (int)lampTypeGroup.Key;
-                    int qty    = lampTypeGroup.Count();
+                    int ixLtgS = (int)fixtureWithCount.Key;
+                    int qty    = fixtureWithCount.Count();
 
                     LtgSModel ltgS = FixtureScheduleListDb.FirstOrDefault(a => a.IxLtgS == ixLtgS);
                     if (ltgS != null && !ltgS.BExempt)
@@ -1729,7 +1729,7 @@ namespace DorleRa.Elec.Lighting
                 XElement activityUseElement = GetActivityUseElementFromXml(areaDescription);
                 if (activityUseElement == null)
                 {
-                    var xListPosition   = (int)roomL.IxRoomL;
+                    var key             = (int)roomL.IxRoomL;
                     var ceilingHeight   = Math.Round(roomL.CeilingHeight ?? 0, 2);
                     var activityDesc    = areaDescription;
                     var powerDensity    = 0.0;
@@ -1743,7 +1743,7 @@ namespace DorleRa.Elec.Lighting
                     if (IsCxlFile)
                     {
                         activityUseElement = new XElement(ns + "activityUse",
-                            new XElement(ns + "key", xListPosition),
+                            new XElement(ns + "key", key),
                             new XElement(ns + "activityType", activityType.ToString()),
                             new XElement(ns + "activityDescription", new XCData(activityDesc)),
                             new XElement(ns + "areaDescription", new XCData(areaDescription)),
